@@ -237,9 +237,9 @@ namespace P4JobExport
 		// public functions
 		public void add(string p_strField, string p_strValue)
 		{
-			// Values are wrapped in quotes but embedded quotes are not escaped; a field repeated
+			// Values are wrapped in quotes and embedded quotes are doubled; a field repeated
 			// within one job throws ArgumentException from Hashtable.Add.
-			this.m_hashData.Add(p_strField, "\"" + p_strValue + "\"");
+			this.m_hashData.Add(p_strField, "\"" + p_strValue.Replace("\"", "\"\"") + "\"");
 		}
 
 		public string get(string p_strField)
