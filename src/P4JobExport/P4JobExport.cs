@@ -50,10 +50,10 @@ namespace P4JobExport
 			}
 			else
 			{
-				// Reached when there is no space or the line starts with one; with no space Split
-				// yields one element, so index 1 throws IndexOutOfRangeException.
+				// reached when there is no space or the line starts with one; with no space
+				// the field has an empty value
 				strReturn[0] = p_str.Split(' ')[0];
-				strReturn[1] = p_str.Split(' ')[1];
+				strReturn[1] = (iSpacePos < 0) ? "" : p_str.Split(' ')[1];
 			}
 			return strReturn;
 		}
@@ -81,9 +81,9 @@ namespace P4JobExport
 
 				// parse
 				long lArrayIndex = 0;
-				// Each call consumes one job and advances the index; the loop stops at the end of
-				// the array or at the first line that is not a Job field or fails to parse, and
-				// later jobs are never read.
+				// Each call consumes one job and advances the index; a job that fails to parse is
+				// skipped, and the loop stops at the end of the array or at a first line that is
+				// not a Job field.
 				while (this.parseJob(arrReturned, ref lArrayIndex)) {}
 				this.m_log.log("Jobs data parsed, " + this.m_listJobs.Count.ToString() + " jobs found with " + this.m_listHeadings.Count.ToString() + " distinct fields");
 
@@ -151,10 +151,8 @@ namespace P4JobExport
 				{
 					// make sure it's starting a new job
 					this.m_log.log("Parsing Job #" + strField[1]);
-					// The Job value is cut after its first three characters, so a job named
-					// "job000123" is stored as "000123"; a value shorter than three characters
-					// throws and the job is dropped.
-					jobCurrent.add(strField[0], strField[1].Substring(3));
+					// a job named "job000123" is stored as "000123"; other names are kept whole
+					jobCurrent.add(strField[0], strField[1].StartsWith("job") ? strField[1].Substring(3) : strField[1]);
 				}
 				else
 				{
@@ -184,9 +182,6 @@ namespace P4JobExport
 
 						// put the data in the job
 						jobCurrent.add(strField[0], strProcessed);
-						// The index only advances past stored fields, so on an exception the
-						// failing line stays at the index and the next call reports the parser has
-						// lost its way.
 						p_lIndex++;
 					}
 					else
@@ -203,8 +198,13 @@ namespace P4JobExport
 			}
 			catch (Exception e)
 			{
-				// log failure
+				// log failure, then skip the rest of this job so later jobs are still parsed
 				this.m_log.log("Parsing job failed: " + e.Message);
+				while (p_lIndex < p_array.Length && splitString((string)p_array.GetValue(p_lIndex))[0] != c_strField101)
+				{
+					p_lIndex++;
+				}
+				bReturn = true;
 			}
 
 			// done

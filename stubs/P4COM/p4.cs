@@ -58,15 +58,16 @@ namespace P4COM
 				{
 					// an indented line adds a line to the last field's value
 					int iLast = listTagged.Count - 1;
-					listTagged[iLast] = (string)listTagged[iLast] + (bEmpty ? "" : "\n") + strLine.Substring(1);
+					listTagged[iLast] = (string)listTagged[iLast] + (bEmpty ? " " : "\n") + strLine.Substring(1);
 					bEmpty = false;
 				}
 				else if (strLine.Trim().Length > 0 && !strLine.StartsWith("#"))
 				{
-					// "Field:<TAB>value", or "Field:" with its value on the lines below
+					// "Field:<TAB>value", or "Field:" with its value on the lines below or empty;
+					// an empty value gives the field name alone
 					int iColon = strLine.IndexOf(':');
 					string strValue = strLine.Substring(iColon + 1).Trim();
-					listTagged.Add(strLine.Substring(0, iColon) + " " + strValue);
+					listTagged.Add(strLine.Substring(0, iColon) + ((strValue.Length > 0) ? " " + strValue : ""));
 					bEmpty = (strValue.Length == 0);
 				}
 			}

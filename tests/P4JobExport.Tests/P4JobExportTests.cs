@@ -7,7 +7,7 @@ namespace P4JobExport.Tests
 {
 	public class P4JobExportTests
 	{
-		private const string c_strUsers = "User:\talice\nFullName:\tAlice Smith\n\nUser:\tbob\n\nUser:\tcarol\nFullName:\tCarol Jones\n";
+		private const string c_strUsers = "User:\talice\nFullName:\tAlice Smith\n\nUser:\tbob\n\nUser:\terin\nFullName:\n\nUser:\tcarol\nFullName:\tCarol Jones\n";
 
 
 		// runs the built program as a user does, in a new folder, with P4PORT naming p_strPort there
@@ -38,15 +38,15 @@ namespace P4JobExport.Tests
 		{
 			string strFolder = runExport("server",
 				"Job:\tjob000001\nStatus:\topen\nUser:\talice\nDate:\t2026/12/01\nDescription:\n\tFix \"quoted\" paths, again\n\tsecond line\n\n" +
-				"Job:\tjob000002\nStatus:\tclosed\nUser:\tbob\nSeverity:\tA\nDescription:\tSecond\n\n" +
-				"Job:\tjob000003\nStatus:\topen\nUser:\tdave\nDate:\t2026/12/03\nDescription:\tThird\n",
+				"Job:\tjob000002\nStatus:\tclosed\nUser:\tbob\nDate:\nSeverity:\tA\nDescription:\tSecond\n\n" +
+				"Job:\tBUG-3\nStatus:\topen\nUser:\tdave\nDate:\t2026/12/03\nDescription:\tThird\n",
 				"out.csv");
 
 			Assert.Equal(
 				"Job,Status,User,Date,Description,Severity\n" +
 				"\"000001\",\"open\",\"Alice Smith\",\"2026/12/01\",\"Fix \"\"quoted\"\" paths, again\nsecond line\",\n" +
-				"\"000002\",\"closed\",\"bob\",,\"Second\",\"A\"\n" +
-				"\"000003\",\"open\",\"dave\",\"2026/12/03\",\"Third\",\n",
+				"\"000002\",\"closed\",\"bob\",\"\",\"Second\",\"A\"\n" +
+				"\"BUG-3\",\"open\",\"dave\",\"2026/12/03\",\"Third\",\n",
 				File.ReadAllText(Path.Combine(strFolder, "out.csv")));
 		}
 
@@ -69,11 +69,11 @@ namespace P4JobExport.Tests
 		}
 
 		[Fact]
-		public void LogsJobThatDoesNotParseAndWritesJobsBeforeIt()
+		public void LogsJobThatDoesNotParseAndWritesTheOthers()
 		{
-			string strFolder = runExport("server", "Job:\tjob000001\nStatus:\topen\n\nJob:\tj2\nStatus:\topen\n\nJob:\tjob000003\nStatus:\topen\n", "out.csv");
+			string strFolder = runExport("server", "Job:\tjob000001\nStatus:\topen\n\nJob:\tj2\nStatus:\topen\n\nJob:\tjob000003\nStatus:\topen\nStatus:\tclosed\n\nJob:\tjob000004\nStatus:\topen\n", "out.csv");
 
-			Assert.Equal("Job,Status\n\"000001\",\"open\"\n", File.ReadAllText(Path.Combine(strFolder, "out.csv")));
+			Assert.Equal("Job,Status\n\"000001\",\"open\"\n\"j2\",\"open\"\n\"000004\",\"open\"\n", File.ReadAllText(Path.Combine(strFolder, "out.csv")));
 			string strLog = File.ReadAllText(Path.Combine(strFolder, "p4jobexport.log"));
 			Assert.Contains("Parsing job failed", strLog);
 			Assert.Contains("Jobs data written to output", strLog);
